@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Graphics;
-using LanteTo;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using Android.Support.V4.Widget;

@@ -672,7 +672,7 @@ namespace ZenviLin
             } else if (stop.TransitMode == "rail") {
                 departureBoardIntent = new Intent (this, typeof(RailDepartureBoardActivity));
             } else if (stop.Id.StartsWith("9400ZZLU")) {
-                departureBoardIntent = new Intent (this, typeof(TubeStationDepartureBoardActivity));
+                departureBoardIntent = new Intent (this, typeof(MetroDepartureBoardActivity));
             } else {
                 departureBoardIntent = new Intent (this, typeof(MetroDepartureBoardActivity));
             }

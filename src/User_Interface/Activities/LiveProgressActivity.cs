@@ -14,7 +14,7 @@ using Android.Content;
 using Android.Runtime;
 using Android.Graphics;
 
-using Utils;
+using static ZenviLin.Utils;
 
 namespace ZenviLin
 {

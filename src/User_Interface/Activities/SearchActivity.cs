@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using Android.Locations;
 using Android.Graphics.Drawables;
 using Newtonsoft.Json;
-using Utils;
+using static ZenviLin.Utils;
 using Java.Lang;
 
 namespace ZenviLin
