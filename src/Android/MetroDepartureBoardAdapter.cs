@@ -186,6 +186,7 @@ namespace ZenviLin
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
             {
                 List<Departure> departures = new List<Departure>();
+                bool failed = false;
 
                 HttpRequest.MetroDepartures(stop.Id, response =>
                 {
@@ -220,6 +221,7 @@ namespace ZenviLin
                 },
                 () =>
                 {
+                    failed = true;
                     ShowLoadingError("Could not retrieve departure info");
                 });
 
@@ -247,7 +249,7 @@ namespace ZenviLin
                         tblView.StartAnimation(animation);
                     });
                 }
-                else
+                else if (!failed)
                 {
                     ShowLoadingError("We can't find any upcoming departures");
                 }

@@ -213,6 +213,7 @@ namespace ZenviLin
             {
                 departures = new List<Departure>();
                 arrivals = new List<Departure>();
+                bool failed = false;
                 HttpRequest.RailDepartures(stop.Id, (group) =>
                 {
                     if (group.Departures != null)
@@ -225,6 +226,7 @@ namespace ZenviLin
                     }
                 }, () =>
                 {
+                    failed = true;
                     ShowLoadingError("Could not retrieve departure info");
                 });
                 if (departures.Count > 0)
@@ -242,7 +244,7 @@ namespace ZenviLin
                         tblArrivals.StartAnimation(anim);
                     });
                 }
-                else
+                else if (!failed)
                 {
                     ShowLoadingError("We can't find any upcoming departures");
                 }

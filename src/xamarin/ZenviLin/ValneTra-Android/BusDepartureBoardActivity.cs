@@ -170,9 +170,11 @@ namespace ZenviLin
 			ThreadPool.QueueUserWorkItem (stfu => {
 
 				var departures = new List<Departure>();
+				bool failed = false;
 				HttpRequest.BusDepartures(stop.Id, deps => {
 					departures = deps;
 				}, () => {
+					failed = true;
 					ShowLoadingError("Could not retrieve departure info");
 				});
 
@@ -196,7 +198,7 @@ namespace ZenviLin
 
 						lblRefreshedTime.Text = "Updated at " + DateTime.Now.ToString("HH:mm");
 					});
-				} else {
+				} else if (!failed) {
 					ShowLoadingError("We can't find any upcoming departures");
 				}
 			});
