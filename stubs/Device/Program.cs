@@ -36,8 +36,12 @@ public static class Program
         return 0;
     }
 
+    // Pool threads already busy before the app starts: a test host's own, when run in-process.
+    static int hostBusy;
+
     public static void Boot()
     {
+        hostBusy = BusyPoolThreads();
         var url = new Uri(ZenviLin.Global.RequestUrl);
         using (var client = new TcpClient()) {
             bool answers = false;
@@ -174,15 +178,23 @@ public static class Program
 
     static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
+    static int BusyPoolThreads()
+    {
+        ThreadPool.GetAvailableThreads(out int free, out _);
+        ThreadPool.GetMaxThreads(out int max, out _);
+        return max - free;
+    }
+
+    // Waits until the app is idle. A test host's pool keeps completing its own work, so there
+    // only the app's busy threads count.
     static void Settle(double seconds)
     {
         DateTime end = DateTime.UtcNow.AddSeconds(seconds), quiet = DateTime.UtcNow;
         long done = ThreadPool.CompletedWorkItemCount;
         while (DateTime.UtcNow < end && DateTime.UtcNow - quiet < TimeSpan.FromMilliseconds(300)) {
             Thread.Sleep(20);
-            ThreadPool.GetAvailableThreads(out int free, out _);
-            ThreadPool.GetMaxThreads(out int max, out _);
-            if (!UiThread.Idle || ThreadPool.PendingWorkItemCount > 0 || ThreadPool.CompletedWorkItemCount != done || free < max) {
+            if (!UiThread.Idle || ThreadPool.PendingWorkItemCount > 0 || BusyPoolThreads() > hostBusy
+                || (hostBusy == 0 && ThreadPool.CompletedWorkItemCount != done)) {
                 done = ThreadPool.CompletedWorkItemCount;
                 quiet = DateTime.UtcNow;
             }

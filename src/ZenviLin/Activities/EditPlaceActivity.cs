@@ -24,6 +24,7 @@ namespace ZenviLin
         {
             base.OnCreate (bundle);
 
+            TrackView ("Edit place");
             SetContentView (Resource.Layout.EditPlace);
 
             Toolbar toolbar = FindViewById<Toolbar> (Resource.Id.toolbar);

@@ -70,7 +70,7 @@ namespace ZenviLin
                 UserSettings.Set.String ("fav:journeys", JsonConvert.SerializeObject (journeys));
             }
 
-            Snackbar.Make (vwContainer, "This trip has been saved to the Saved screen", Snackbar.LengthLong).Show ();
+            Snackbar.Make (vwContainer, "This trip has been added to the Saved screen", Snackbar.LengthLong).Show ();
         }
 
         public class LegAdapter : BaseAdapter<JourneyLeg>

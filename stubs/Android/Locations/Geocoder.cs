@@ -63,10 +63,10 @@ namespace Android.Locations
                 .ToList();
         }
 
-        // The lower-case words of three letters or more.
+        // The lower-case words, short ones ("of") included.
         static string[] Words(string text)
         {
-            return Regex.Split(text.ToLowerInvariant(), @"[^\p{L}\p{N}']+").Where(w => w.Length >= 3).ToArray();
+            return Regex.Split(text.ToLowerInvariant(), @"[^\p{L}\p{N}']+").Where(w => w.Length > 0).ToArray();
         }
 
         static List<Address> Load()
