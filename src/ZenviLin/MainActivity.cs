@@ -110,6 +110,7 @@ namespace ZenviLin
                 } else {
                     Toast.MakeText (ApplicationContext, "You need Google Play Services to use this app", ToastLength.Long).Show ();
                     Finish ();
+                    return;
                 }
             }
 
@@ -428,6 +429,8 @@ namespace ZenviLin
         ) {
             if (IsMinimumDistanceReached (lastRequestCoordinate, coord, 500)){
                 lastRequestCoordinate = coord;
+                bool clear_map = all_stops != show_all_stops;
+                show_all_stops = all_stops;
 
                 List<TransitStop> stopsToAdd = new List<TransitStop> ();
                 ThreadPool.QueueUserWorkItem (o => {
@@ -444,24 +447,24 @@ namespace ZenviLin
 
                         List<TransitStop> stops = request_tuple.Item2;
 
-                        foreach(TransitStop stop in stops) {
-                            bool is_in_list = false;
-                            foreach(TransitStop s in currentStops) {
-                                if (s.Id == stop.Id) {
-                                    is_in_list = true;
+                        RunOnUiThread(() => {
+                            foreach(TransitStop stop in stops) {
+                                bool is_in_list = false;
+                                foreach(TransitStop s in currentStops) {
+                                    if (s.Id == stop.Id) {
+                                        is_in_list = true;
+                                    }
+                                }
+                                if (!is_in_list){
+                                    stopsToAdd.Add(stop);
                                 }
                             }
-                            if (!is_in_list){
-                                stopsToAdd.Add(stop);
-                            }
-                        }
 
-                        // Add new stops
-                        currentStops.AddRange(stopsToAdd);
+                            // Add new stops
+                            currentStops.AddRange(stopsToAdd);
 
-                        RunOnUiThread(() => {
                             try {
-                                DisplayStops(false);
+                                DisplayStops(clear_map);
                             } catch ( System.Exception ) {
                                 Utils.EasyTimer.SetTimeout (() => {
                                     RunOnUiThread(() => {
@@ -1128,6 +1131,7 @@ namespace ZenviLin
         }
 
         public void JP_ShowDatepicker () {
+            temp_time_mode = null;
 
             View view = LayoutInflater.Inflate(Resource.Layout.HomeScreenPlanTripDateDialog, null);
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ZenviLin.Tests
@@ -81,13 +83,36 @@ namespace ZenviLin.Tests
             }
         }
 
+        // A server that answers an error with no body: the stop search finds nothing, the places stay.
+        [Fact]
+        public void SearchKeepsThePlacesWhenTheStopSearchAnswersAnErrorWithNoBody()
+        {
+            using (var phone = new Phone())
+            using (var server = new HttpListener()) {
+                server.Prefixes.Add(phone.Url);
+                server.Start();
+                Task.Run(() => {
+                    while (server.IsListening) {
+                        HttpListenerContext context = server.GetContext();
+                        context.Response.StatusCode = 500;
+                        context.Response.ContentType = "text/html";
+                        context.Response.Close();
+                    }
+                });
+                string screen = Phone.LastScreen(phone.Run("tap fab_nearby", "type action_search bor", "screen"));
+                Assert.Contains("(ArrowIconGrey) | Borough Market, 8 Southwark Street, London SE1 1TL", screen);
+                Assert.DoesNotContain("STOPS AND STATIONS", screen);
+            }
+        }
+
         // MainActivity.UpdateTable: within 500 m, the 3 nearest other stops and every bus stop;
         // zoomed out, the other stops within 3 km and no bus stop.
         [Fact]
         public void TheNearbyListKeepsTheNearestStopsByTheZoomRule()
         {
             using (var phone = new Phone()) {
-                string[] screens = phone.Run("screen", "camera 51.5120 -0.0890 16", "screen", "camera 51.5120 -0.0890 12", "screen").Split("> screen");
+                string[] screens = phone.Run("screen", "camera 51.5120 -0.0890 16", "screen", "camera 51.5120 -0.0890 12", "screen",
+                    "camera 51.5050 -0.0865 16", "screen", "camera 51.5120 -0.0890 12", "screen").Split("> screen");
 
                 // Only two stations within 500 m of London Bridge: Monument's (640 m) is left out.
                 Assert.Equal(new[] { "London Bridge Underground Station", "London Bridge Rail Station", "G", "F", "J" }, Rows(screens[1]));
@@ -103,6 +128,10 @@ namespace ZenviLin.Tests
                 // Canada Water is 3.1 km away: still on the map, not in the list.
                 Assert.DoesNotContain("Canada Water Underground Station", zoomedOut);
                 Assert.Contains("marker SHOWINFO_Canada Water Underground Station", screens[3]);
+
+                // Zooming in or out while moving away shows or hides the bus stops as well.
+                Assert.Equal(new[] { "London Bridge Underground Station", "London Bridge Rail Station", "G", "F", "J" }, Rows(screens[4]));
+                Assert.DoesNotContain("marker SHOWINFO_London Bridge Station", screens[5]);
             }
         }
 

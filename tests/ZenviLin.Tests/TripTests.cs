@@ -54,7 +54,8 @@ namespace ZenviLin.Tests
                     "tab 2", "tap btnPlanTripStart", "type action_search shard", "tap tblView 1", "tap btnSwap", "screen",
                     "tap btnSwap", "screen",
                     "tap btnDate", "tap btnArrive", "set datepicker " + Tomorrow, "set timepicker 09:30", "dialog ok", "screen",
-                    "tap btnDate", "tap btnLeave", "dialog ok", "screen"));
+                    "tap btnDate", "tap btnLeave", "dialog ok", "screen",
+                    "tap btnDate", "tap btnArrive", "dialog cancel", "tap btnDate", "dialog ok", "screen"));
 
                 Assert.Contains("lblPlanTripStart [TextView] \"Tap to enter start location\"", s[0]);
                 Assert.Contains("lblPlanTripFinish [TextView] \"" + Shard + "\"", s[0]);
@@ -63,6 +64,8 @@ namespace ZenviLin.Tests
                 Assert.Contains("lblPlanTripDate [TextView] \"leave today - ", s[1]);
                 Assert.Contains("lblPlanTripDate [TextView] \"arrive tomorrow - 09:30\"", s[2]);
                 Assert.Contains("lblPlanTripDate [TextView] \"leave tomorrow - 09:30\"", s[3]);
+                // A cancelled choice is not kept for the next time the dialog opens.
+                Assert.Contains("lblPlanTripDate [TextView] \"leave tomorrow - 09:30\"", s[4]);
             }
         }
 

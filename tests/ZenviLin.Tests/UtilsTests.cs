@@ -37,9 +37,11 @@ namespace ZenviLin.Tests
                 Global.DistanceUnit = "km";
                 Assert.Equal("150m", Utils.GetDistanceText(150));
                 Assert.Equal("12m", Utils.GetDistanceText(12.4));
-                Assert.Equal("3 km", Utils.GetDistanceText(2600));
+                Assert.Equal("0.3 km", Utils.GetDistanceText(300));
+                Assert.Equal("2.6 km", Utils.GetDistanceText(2600));
                 Global.DistanceUnit = "miles";
                 Assert.Equal("< 0.1 mile", Utils.GetDistanceText(161));
+                Assert.Equal("0.3 miles", Utils.GetDistanceText(500));
                 Assert.Equal("1 mile", Utils.GetDistanceText(1609.344));
                 Assert.Equal("2 miles", Utils.GetDistanceText(3218.688));
             } finally {
@@ -72,6 +74,7 @@ namespace ZenviLin.Tests
             Assert.Equal(new[] { 1, 3 }, Utils.FindIndexes("banana", "ana"));
             Assert.Equal(new[] { 0 }, Utils.FindIndexes("Bank", "Bank"));
             Assert.Empty(Utils.FindIndexes("Bank", "bank"));
+            Assert.Empty(Utils.FindIndexes("Bank", "Bank Station"));
         }
 
         [Fact]

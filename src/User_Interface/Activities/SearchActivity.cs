@@ -255,7 +255,12 @@ namespace ZenviLin
 
 			// Search for Locations
 			ThreadPool.QueueUserWorkItem(e => {
-                IList<Address> addresses = geocoder.GetFromLocationName(query + ", UK", 5, Global.SeBoundary.Latitude, Global.NwBoundary.Longitude, Global.NwBoundary.Latitude, Global.SeBoundary.Longitude);
+                IList<Address> addresses = null;
+				try {
+					addresses = geocoder.GetFromLocationName(query + ", UK", 5, Global.SeBoundary.Latitude, Global.NwBoundary.Longitude, Global.NwBoundary.Latitude, Global.SeBoundary.Longitude);
+				} catch (System.Exception) {
+
+				}
 
 				// This is just used to check if a new request has been created since running this one?
 				if (new_geocode_request_id == this.geocode_request_id) {
@@ -287,9 +292,11 @@ namespace ZenviLin
 							SearchResult heading = new SearchResult();
 							heading.Id = "HEADER";
 							heading.Name = "Local places";
-							nearby_search_results.Add(heading);
+							lock (nearby_search_results) {
+								nearby_search_results.Add(heading);
 
-							nearby_search_results.AddRange (results);
+								nearby_search_results.AddRange (results);
+							}
 						}
 
 					} else {
@@ -301,7 +308,9 @@ namespace ZenviLin
 						frameResults.Visibility = ViewStates.Visible;
 						
 
-						this.tblView.Adapter = new TableAdapter(this, nearby_search_results);
+						lock (nearby_search_results) {
+							this.tblView.Adapter = new TableAdapter(this, new List<SearchResult>(nearby_search_results));
+						}
 
 
 					});
@@ -328,29 +337,33 @@ namespace ZenviLin
 				if (response.ResponseStatus == RestSharp.ResponseStatus.Completed) {
 					if (new_geocode_request_id == this.geocode_request_id) {
 						List<TransitStop> stops = response.Data;
-						if (stops.Count > 0) {
+						if (stops != null && stops.Count > 0) {
 
 							SearchResult heading = new SearchResult();
 							heading.Id = "HEADER";
 							heading.Name = "Stops and stations";
-							nearby_search_results.Add(heading);
+							lock (nearby_search_results) {
+								nearby_search_results.Add(heading);
 
 
 
-							foreach (TransitStop stop in stops) {
-								SearchResult result = new SearchResult ();
-								result.Id = stop.Id;
+								foreach (TransitStop stop in stops) {
+									SearchResult result = new SearchResult ();
+									result.Id = stop.Id;
 
-								result.Latitude = stop.Latitude;
-								result.Longitude = stop.Longitude;
-								result.Name = stop.Name;
-								result.PlaceType = "stop";
-								nearby_search_results.Add (result);
+									result.Latitude = stop.Latitude;
+									result.Longitude = stop.Longitude;
+									result.Name = stop.Name;
+									result.PlaceType = "stop";
+									nearby_search_results.Add (result);
+								}
 							}
 							RunOnUiThread(() => {
 								frameLoading.Visibility = ViewStates.Gone;
 								frameResults.Visibility = ViewStates.Visible;
-								this.tblView.Adapter = new TableAdapter(this, nearby_search_results);
+								lock (nearby_search_results) {
+									this.tblView.Adapter = new TableAdapter(this, new List<SearchResult>(nearby_search_results));
+								}
 							});
 						}
 					}

@@ -50,18 +50,18 @@ namespace ZenviLin
 			var distanceText = string.Empty;
 			if (Global.DistanceUnit == "km") {
 				if (distance > 150) {
-					distanceText = Math.Round (distance / 1000).ToString () + " km";
+					distanceText = Math.Round (distance / 1000, 1).ToString () + " km";
 				} else {
 					distanceText = Math.Round (distance).ToString () + "m";
 				}
 			} else if (Global.DistanceUnit == "miles") {
 				if (distance > 161) {
-					var rndMile = Math.Round (distance / 1609.344).ToString ();
+					var rndMile = Math.Round (distance / 1609.344, 1).ToString ();
 					if (rndMile == "1") {
 						distanceText = "1 mile";
 
 					} else {
-						distanceText = Math.Round (distance / 1609.344).ToString () + " miles";
+						distanceText = Math.Round (distance / 1609.344, 1).ToString () + " miles";
 					}
 				} else {
 					distanceText = "< 0.1 mile";
@@ -148,7 +148,7 @@ namespace ZenviLin
 
 		public static IEnumerable<int> FindIndexes (string text, string query)
 		{
-			return System.Linq.Enumerable.Range (0, text.Length - query.Length + 1)
+			return System.Linq.Enumerable.Range (0, Math.Max (0, text.Length - query.Length + 1))
 				.Where (i => query.Equals (text.Substring (i, query.Length)));
 		}
 
