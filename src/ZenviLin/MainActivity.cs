@@ -150,7 +150,7 @@ namespace ZenviLin
 
             tabs = FindViewById<TabLayout> (Resource.Id.tabs);
             tabs.SetupWithViewPager (pager);
-            tabs.SetBackgroundColor( Resources.GetColor(Resource.Color.encounter) );
+            tabs.SetBackgroundColor( Resources.GetColor(Resource.Color.tab_nearest) );
 
             // Put a pointer to the map in View
             mapFragment = (MapFragment) FragmentManager.FindFragmentById(Resource.Id.map);
@@ -1563,7 +1563,7 @@ namespace ZenviLin
 
             public TabAdapter(MainActivity s) {
                 screen = s;
-                last_used_color = screen.Resources.GetColor (Resource.Color.encounter);
+                last_used_color = screen.Resources.GetColor (Resource.Color.tab_nearest);
             }
 
             public override ICharSequence GetPageTitleFormatted(int position) {
@@ -1587,11 +1587,11 @@ namespace ZenviLin
             public override void FinishUpdate(View container) {}
             public override void DestroyItem(View container, int position, Java.Lang.Object obj) { }
             public override void SetPrimaryItem(View container, int position, Java.Lang.Object obj) {
-                Android.Graphics.Color new_color = screen.Resources.GetColor (Resource.Color.encounter);
+                Android.Graphics.Color new_color = screen.Resources.GetColor (Resource.Color.tab_nearest);
                 if (position == 1) {
-                    new_color = screen.Resources.GetColor (Resource.Color.society);
+                    new_color = screen.Resources.GetColor (Resource.Color.tab_saved);
                 } else if (position == 2) {
-                    new_color = screen.Resources.GetColor (Resource.Color.infection);
+                    new_color = screen.Resources.GetColor (Resource.Color.tab_plan_trip);
                 }
                 if (new_color != last_used_color) {
                     float[] from = new float[3], to =  new float[3];
