@@ -190,9 +190,9 @@ namespace ZenviLin
 
             fab_nearby.Click += delegate(object sender, EventArgs e) {
                 search_type = "nearby";
-                var o = new Intent(this, typeof(SearchActivity));
-                o.PutExtra("parent", "nearby");
-                StartActivity(o);
+                var intent = new Intent(this, typeof(SearchActivity));
+                intent.PutExtra("parent", "nearby");
+                StartActivity(intent);
             };
 
             CLLocationCoordinate2D mapCenter = Global.DefaultLocation;
@@ -255,15 +255,15 @@ namespace ZenviLin
 
             btnPlanTripStart.Click += delegate(object sender, EventArgs e) {
                 search_type = "jp_start";
-                var o = new Intent(this, typeof(SearchActivity));
-                o.PutExtra("parent", "jp_start");
-                StartActivity(o);
+                var intent = new Intent(this, typeof(SearchActivity));
+                intent.PutExtra("parent", "jp_start");
+                StartActivity(intent);
             };
             btnPlanTripFinish.Click += delegate(object sender, EventArgs e) {
                 search_type = "jp_finish";
-                var o = new Intent(this, typeof(SearchActivity));
-                o.PutExtra("parent", "jp_finish");
-                StartActivity(o);
+                var intent = new Intent(this, typeof(SearchActivity));
+                intent.PutExtra("parent", "jp_finish");
+                StartActivity(intent);
             };
 
             btnSwap.Click += delegate(object sender, EventArgs e) {
@@ -308,10 +308,10 @@ namespace ZenviLin
 
 
         private void RegisterBroadcastReceiver() {
-            IntentFilter Filter = new IntentFilter (LocationBroadcastReceiver.GPS_UPDATED);
-            Filter.AddCategory (Android.Content.Intent.CategoryDefault);
+            IntentFilter filter = new IntentFilter (LocationBroadcastReceiver.GPS_UPDATED);
+            filter.AddCategory (Android.Content.Intent.CategoryDefault);
             _receiver = new LocationBroadcastReceiver ();
-            RegisterReceiver (_receiver, Filter);
+            RegisterReceiver (_receiver, filter);
         }
 
         private void UnRegisterBroadcastReceiver() {
@@ -1622,8 +1622,8 @@ namespace ZenviLin
                     screen.TrackView ("Plan trip");
                 }
             }
-            public override bool IsViewFromObject(Android.Views.View arg0, Java.Lang.Object arg1) {
-                return arg0 == arg1 as View;
+            public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object obj) {
+                return view == obj as View;
             }
             #endregion
         }

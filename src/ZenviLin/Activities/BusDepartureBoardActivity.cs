@@ -64,7 +64,7 @@ namespace ZenviLin
 
 			refresher = FindViewById<SwipeRefreshLayout> (Resource.Id.refresher);
 			refresher.SetColorSchemeResources (Resource.Color.accent, Resource.Color.accent, Resource.Color.accent);
-			refresher.Refresh += (object e, EventArgs i) => {
+			refresher.Refresh += (object sender, EventArgs e) => {
 				RequestDepartures(false);
 			};
 
@@ -167,7 +167,7 @@ namespace ZenviLin
 			    }
     		});
 
-			ThreadPool.QueueUserWorkItem (stfu => {
+			ThreadPool.QueueUserWorkItem (o => {
 
 				var departures = new List<Departure>();
 				bool failed = false;
@@ -217,10 +217,10 @@ namespace ZenviLin
 
 		public void ShowLiveProgress (Departure dep)
 		{
-			Intent activity = new Intent(this, typeof(LiveProgressActivity));
-			activity.PutExtra ("stop", JsonConvert.SerializeObject (stop));
-			activity.PutExtra ("departure", JsonConvert.SerializeObject (dep));
-			StartActivity (activity);
+			Intent intent = new Intent(this, typeof(LiveProgressActivity));
+			intent.PutExtra ("stop", JsonConvert.SerializeObject (stop));
+			intent.PutExtra ("departure", JsonConvert.SerializeObject (dep));
+			StartActivity (intent);
 		}
 
 		public class DepartureBoardAdapter : BaseAdapter<Departure> {

@@ -316,13 +316,13 @@ namespace ZenviLin
                 {
                     view = (context as MetroDepartureBoardActivity).LayoutInflater.Inflate(Resource.Layout.MetroDepartureBoard_Header, null);
                     LinearLayout header = view.FindViewById<LinearLayout>(Resource.Id.panel);
-                    TextView txtReference = view.FindViewById<TextView>(Resource.Id.lblDestination);
-                    txtReference.Text = dep.Destination.ToUpper();
+                    TextView txtDestination = view.FindViewById<TextView>(Resource.Id.lblDestination);
+                    txtDestination.Text = dep.Destination.ToUpper();
                     if (dep.LineColor != null)
                     {
                         Color tube_line_color = Color.ParseColor(dep.LineColor);
                         header.SetBackgroundColor(tube_line_color);
-                        txtReference.SetTextColor(Utils.ContrastColor(tube_line_color));
+                        txtDestination.SetTextColor(Utils.ContrastColor(tube_line_color));
                     }
                 }
                 else
@@ -330,8 +330,8 @@ namespace ZenviLin
                     view = (context as MetroDepartureBoardActivity).LayoutInflater.Inflate(
                     Resource.Layout.MetroDepartureBoard_List, null);
                     LinearLayout panel = view.FindViewById<LinearLayout>(Resource.Id.panel);
-                    TextView txtReference = view.FindViewById<TextView>(Resource.Id.lblDestination);
-                    TextView txtDestination = view.FindViewById<TextView>(Resource.Id.lblLocation);
+                    TextView txtDestination = view.FindViewById<TextView>(Resource.Id.lblDestination);
+                    TextView txtLocation = view.FindViewById<TextView>(Resource.Id.lblLocation);
                     TextView txtMinutes = view.FindViewById<TextView>(Resource.Id.lblMinutes);
                     TextView txtMins = view.FindViewById<TextView>(Resource.Id.lblMins);
                     ImageView imgTimer = view.FindViewById<ImageView>(Resource.Id.imgTimer);
@@ -339,11 +339,11 @@ namespace ZenviLin
                     txtMinutes.SetTypeface(null, TypefaceStyle.Normal);
                     txtMins.Visibility = ViewStates.Gone;
                     imgTimer.Visibility = ViewStates.Gone;
-                    txtDestination.Visibility = ViewStates.Gone;
+                    txtLocation.Visibility = ViewStates.Gone;
 
                     Android.Graphics.Typeface regular = Android.Graphics.Typeface.CreateFromAsset(context.Assets, "fonts/Roboto-Light.ttf");
                     Android.Graphics.Typeface bold = Android.Graphics.Typeface.CreateFromAsset(context.Assets, "fonts/Roboto-Bold.ttf");
-                    txtReference.SetTypeface(bold, TypefaceStyle.Bold);
+                    txtDestination.SetTypeface(bold, TypefaceStyle.Bold);
                     txtMinutes.SetTypeface(regular, TypefaceStyle.Normal);
                     txtMins.SetTypeface(bold, TypefaceStyle.Bold);
 
@@ -412,7 +412,7 @@ namespace ZenviLin
                     }
 
                     if (dep.Destination != null)
-                        txtReference.Text = dep.Destination;
+                        txtDestination.Text = dep.Destination;
 
                     txtMinutes.Text = dep.ScheduledTime.ToString("HH:mm");
                     if (dep.ExpectedTime > DateTime.MinValue)
@@ -439,8 +439,8 @@ namespace ZenviLin
 
                     if (dep.Location != null)
                     {
-                        txtDestination.Text = dep.Location;
-                        txtDestination.Visibility = ViewStates.Visible;
+                        txtLocation.Text = dep.Location;
+                        txtLocation.Visibility = ViewStates.Visible;
                     }
 
                     view.Click += delegate

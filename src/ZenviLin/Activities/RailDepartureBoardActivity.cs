@@ -56,11 +56,11 @@ namespace ZenviLin
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             SupportActionBar.SetHomeButtonEnabled(true);
             vwContainer = FindViewById<CoordinatorLayout>(Resource.Id.containerView);
-            var TabViewPager = FindViewById<ViewPager>(Resource.Id.tab_viewpager);
-            TabViewPager.OffscreenPageLimit = 2;
-            TabViewPager.Adapter = new TabAdapter(this);
-            var AppBarTab_Layout = FindViewById<TabLayout>(Resource.Id.app_bar_tab_layout);
-            AppBarTab_Layout.SetupWithViewPager(TabViewPager);
+            var tabViewPager = FindViewById<ViewPager>(Resource.Id.tab_viewpager);
+            tabViewPager.OffscreenPageLimit = 2;
+            tabViewPager.Adapter = new TabAdapter(this);
+            var tabLayout = FindViewById<TabLayout>(Resource.Id.app_bar_tab_layout);
+            tabLayout.SetupWithViewPager(tabViewPager);
             stop = JsonConvert.DeserializeObject<TransitStop>(this.Intent.GetStringExtra("stop"));
             vwSearchbarBackground = FindViewById<LinearLayout>(Resource.Id.vwSearchbarBackground);
             searchbar = FindViewById<Android.Support.V7.Widget.SearchView>(Resource.Id.searchbar);
@@ -76,13 +76,13 @@ namespace ZenviLin
             tblArrivals = FindViewById<ListView>(Resource.Id.tblArrivals);
             refresh_departures = FindViewById<SwipeRefreshLayout>(Resource.Id.refresh_departures);
             refresh_departures.SetColorSchemeResources(Resource.Color.maincolor, Resource.Color.maincolor, Resource.Color.maincolor);
-            refresh_departures.Refresh += (e, i) =>
+            refresh_departures.Refresh += (sender, e) =>
             {
                 RequestDepartures(false);
             };
             refresh_arrivals = FindViewById<SwipeRefreshLayout>(Resource.Id.refresh_arrivals);
             refresh_arrivals.SetColorSchemeResources(Resource.Color.maincolor, Resource.Color.maincolor, Resource.Color.maincolor);
-            refresh_arrivals.Refresh += (e, i) =>
+            refresh_arrivals.Refresh += (sender, e) =>
             {
                 RequestDepartures(false);
             };
@@ -264,10 +264,10 @@ namespace ZenviLin
 
         public void ShowLiveProgress(Departure dep)
         {
-            var LiveProgress = new Intent(this, typeof(LiveProgressActivity));
-            LiveProgress.PutExtra("stop", JsonConvert.SerializeObject(stop));
-            LiveProgress.PutExtra("departure", JsonConvert.SerializeObject(dep));
-            StartActivity(LiveProgress);
+            var intent = new Intent(this, typeof(LiveProgressActivity));
+            intent.PutExtra("stop", JsonConvert.SerializeObject(stop));
+            intent.PutExtra("departure", JsonConvert.SerializeObject(dep));
+            StartActivity(intent);
         }
 
         public void DisplayDeparturesAndArrivals()
@@ -355,12 +355,12 @@ namespace ZenviLin
             Context context;
             string table_type;
             string query;
-            public DepartureBoardAdapter(Context ctx, List<Departure> items, string tt, string q)
+            public DepartureBoardAdapter(Context ctx, List<Departure> items, string table_type, string query)
             {
                 context = ctx;
                 this.items = items;
-                this.table_type = tt;
-                this.query = q;
+                this.table_type = table_type;
+                this.query = query;
             }
 
             public override long GetItemId(int position)
@@ -378,9 +378,9 @@ namespace ZenviLin
                 get { return items.Count; }
             }
 
-            public void Refill(List<Departure> new_items, string q)
+            public void Refill(List<Departure> new_items, string query)
             {
-                this.query = q;
+                this.query = query;
                 items.Clear();
                 items.AddRange(new_items);
                 NotifyDataSetChanged();
@@ -552,9 +552,9 @@ namespace ZenviLin
                 }
             }
 
-            public override bool IsViewFromObject(View arg0, Java.Lang.Object arg1)
+            public override bool IsViewFromObject(View view, Java.Lang.Object obj)
             {
-                return arg0 == (arg1 as View);
+                return view == (obj as View);
             }
         }
     }

@@ -386,13 +386,13 @@ namespace ZenviLin
                 if (UserSettings.Exists ("recent:search")) {
                     searches = JsonConvert.DeserializeObject<List<SearchResult>> (UserSettings.Get.String ("recent:search"));
                 }
-                bool found = true;
+                bool is_new = true;
                 foreach (SearchResult s in searches) {
                     if (s.Name == result.Name) {
-                        found = false;
+                        is_new = false;
                     }
                 }
-                if (found) {
+                if (is_new) {
                     searches.Add (result);
                 }
 
