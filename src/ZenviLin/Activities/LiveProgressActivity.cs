@@ -233,7 +233,6 @@ namespace ZenviLin
 
 
         public override bool OnOptionsItemSelected (IMenuItem item) {
-            int id = item.ItemId;
             Finish ();
 
             return base.OnOptionsItemSelected(item);
@@ -256,11 +255,6 @@ namespace ZenviLin
             }
 
 			ThreadPool.QueueUserWorkItem(e => {
-
-				DateTime time_to_request = departure.ScheduledTime;
-				if (departure.ExpectedTime > departure.ScheduledTime) {
-					time_to_request = departure.ExpectedTime;
-				}
 
                 HttpRequest.LiveProgress (stop.Id, departure.JourneyId, (LiveProgress live_progress) => {
 

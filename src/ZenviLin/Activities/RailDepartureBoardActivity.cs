@@ -313,8 +313,8 @@ namespace ZenviLin
                 }
             }
             vwSearchbarBackground.SetBackgroundColor(this.Resources.GetColor(Resource.Color.darkmain));
-            List<Departure> dep_view = departures.ToArray().ToList();
-            List<Departure> arr_view = arrivals.ToArray().ToList();
+            List<Departure> dep_view = departures.ToList();
+            List<Departure> arr_view = arrivals.ToList();
             vwDeparturesFilterMessage.Visibility = ViewStates.Gone;
             vwArrivalsFilterMessage.Visibility = ViewStates.Gone;
             if (deps_filtered.Count > 0)

@@ -75,7 +75,7 @@ namespace ZenviLin
 			// Get the screen's density scale
 			float scale = activity.Resources.DisplayMetrics.Density;
 			// Calculate the actual pixels for the view based on the screen's scale
-			return (int)Math.Round ((double)(dp * scale));
+			return (int)Math.Round (dp * scale);
 		}
 
 		public static List<CLLocationCoordinate2D> DecodePolylinePoints (string encodedPoints)
