@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ZenviLin.Tests
 {
-    // The departure boards and live progress (jobs 5 to 9). From London Bridge, with no fix, the
+    // The departure boards and live progress. From London Bridge, with no fix, the
     // nearby rows are: 0 the Underground station, 1 the rail station, 2 bus stop G, 3 bus stop F.
     public class BoardTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ZenviLin.Tests
 {
-    // The Nearest tab: start, nearby stops, the location and the search (jobs 1 to 4).
+    // The Nearest tab: start, nearby stops, the location and the search.
     public class NearbyTests
     {
         [Fact]
