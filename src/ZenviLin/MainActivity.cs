@@ -603,7 +603,7 @@ namespace ZenviLin
                 string address_text = "Unknown address";
                 try {
                     IList<Address> address = geocoder.GetFromLocation(map_center.Latitude, map_center.Longitude, 1);
-                    if (address != null && address.Count > 0 && address[0].MaxAddressLineIndex > 0) {
+                    if (address != null && address.Count > 0 && address[0].MaxAddressLineIndex >= 0) {
                         address_text = address[0].GetAddressLine(0);
                     }
 
@@ -821,6 +821,7 @@ namespace ZenviLin
                 }
 
                 vwSavedAlarms.Visibility = ViewStates.Visible;
+                vwNoSaved.Visibility = ViewStates.Gone;
             }
 
 
@@ -877,6 +878,7 @@ namespace ZenviLin
 
                 }
                 vwSavedJourneys.Visibility = ViewStates.Visible;
+                vwNoSaved.Visibility = ViewStates.Gone;
             }
         }
 

@@ -146,9 +146,11 @@ namespace ZenviLin.Tests
             using (var server = new FakeServer(phone.Url)) {
                 server.On("nearby_stops", Json(new[] { Stop("910GLNDNBDG", "London Bridge Rail Station", "rail") }));
                 server.On("rail_departures", Json(new { Departures = new[] { Departure("Southeastern", "Dartford", true, 5, "10:00", null) }, Arrivals = new object[0] }));
-                server.On("live_progress", Progress(-10, -5, 5, 10, 15), Progress(5, 10, 15));
+                // The third calls at its first stop again at its end.
+                server.On("live_progress", Progress(-10, -5, 5, 10, 15), Progress(5, 10, 15), Progress(-10, -5, 5, 10, 15).Replace("S4", "S0"));
 
-                string[] screens = phone.Run("tap tblNearby 0", "tap tblDepartures 0", "wait 2", "screen", "back", "tap tblDepartures 0", "wait 2", "screen").Split("> screen");
+                string[] screens = phone.Run("tap tblNearby 0", "tap tblDepartures 0", "wait 2", "screen", "back", "tap tblDepartures 0", "wait 2", "screen",
+                    "back", "tap tblDepartures 0", "wait 2", "screen").Split("> screen");
                 Assert.Equal(new[] { "LiveStartInactive", "LiveIntermediateInactive", "LiveCrossover", "LiveIntermediate", "LiveFinish" }, Icons(screens[1]));
                 Assert.Matches(@"marker S0 \| departed at \d\d:\d\d\n", screens[1]);
                 Assert.Matches(@"marker S2 \| departs at \d\d:\d\d \[info window\]\n", screens[1]);
@@ -157,6 +159,25 @@ namespace ZenviLin.Tests
                 Assert.Matches(@"camera 51\.52000, -0\.08600 zoom 1[0-3]", screens[1]);
 
                 Assert.Equal(new[] { "LiveStart", "LiveIntermediate", "LiveFinish" }, Icons(screens[2]));
+
+                Assert.Matches(@"\[4\] \(LiveFinish\) \| S0 \| \d\d:\d\d\n", screens[3]);
+                Assert.Matches(@"marker S0 \| arrives at \d\d:\d\d\n", screens[3]);
+                Assert.Contains("line of 5 points", screens[3]);
+            }
+        }
+
+        // A delayed train counts the minutes to its expected time, even past the hour.
+        [Fact]
+        public void RailBoardCountsTheMinutesToADelayedTrain()
+        {
+            using (var phone = new Phone())
+            using (var server = new FakeServer(phone.Url)) {
+                server.On("nearby_stops", Json(new[] { Stop("910GLNDNBDG", "London Bridge Rail Station", "rail") }));
+                server.On("rail_departures", Json(new { Departures = new[] { new {
+                    Destination = "Dartford", ScheduledTime = DateTime.Now.AddMinutes(50).ToString("s"), ExpectedTime = DateTime.Now.AddMinutes(71).ToString("s") } } }));
+
+                string screen = Phone.LastScreen(phone.Run("tap tblNearby 0", "screen"));
+                Assert.Matches(@"\] \d\d:\d\d \| [67]\d \| min \| Dartford \| Delayed", screen);
             }
         }
 

@@ -23,7 +23,8 @@ namespace ZenviLin.Tests
         public void ShowsNearbyStopsOnTheMapAndInTheList()
         {
             using (var phone = new Phone()) {
-                string[] screens = phone.Run("screen", "gps 51.5045 -0.0860", "screen", "camera 51.5045 -0.0860 12", "screen").Split("> screen");
+                string[] screens = phone.Run("screen", "gps 51.5045 -0.0860", "screen", "camera 51.5045 -0.0860 12", "screen",
+                    "camera 53.4809 -2.2367 16", "screen").Split("> screen");
 
                 Assert.Contains("lblNearby [TextView] \"Nearby: The Shard\"", screens[1]);
                 Assert.Contains("[0] (tubestop) | London Bridge Underground Station | London Underground station", screens[1]);
@@ -40,6 +41,9 @@ namespace ZenviLin.Tests
                 // Zoomed out, bus stops leave the map.
                 Assert.DoesNotContain("marker SHOWINFO_London Bridge Station", screens[3]);
                 Assert.Contains("marker SHOWINFO_London Bridge Rail Station", screens[3]);
+
+                // An address given in one line.
+                Assert.Contains("lblNearby [TextView] \"Nearby: Piccadilly Gardens, Manchester M1 1RG\"", screens[4]);
             }
         }
 

@@ -66,6 +66,7 @@ namespace ZenviLin.Tests
 
                 Assert.Contains("\"Stop alarms\"", s[1]);
                 Assert.Contains("saved_name [TextView] \"Hay's Galleria\"", s[1]);
+                Assert.DoesNotContain("No saved stops yet", s[1]);
                 Assert.Contains("notification: Stop alarm: You are nearly at Hay's Galleria", s[2]);
 
                 Assert.Contains("snackbar: Alarm removed", s[3]);

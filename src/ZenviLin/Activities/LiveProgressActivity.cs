@@ -374,7 +374,10 @@ namespace ZenviLin
                     marker.ShowInfoWindow();
                 }
 
-                stop_markers.Add (point.Stop.Id, marker);
+                if (stop_markers.ContainsKey (point.Stop.Id)) {
+                    stop_markers [point.Stop.Id].Remove ();
+                }
+                stop_markers [point.Stop.Id] = marker;
             }
 
 

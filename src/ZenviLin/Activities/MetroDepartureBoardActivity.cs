@@ -260,6 +260,7 @@ namespace ZenviLin
         {
             RunOnUiThread(new Action(() =>
             {
+                refresher.Refreshing = false;
                 frameError.Visibility = ViewStates.Visible;
                 frameBoard.Visibility = ViewStates.Gone;
                 frameLoading.Visibility = ViewStates.Gone;

@@ -211,28 +211,30 @@ namespace ZenviLin
             });
             ThreadPool.QueueUserWorkItem(o =>
             {
-                departures = new List<Departure>();
-                arrivals = new List<Departure>();
+                var new_departures = new List<Departure>();
+                var new_arrivals = new List<Departure>();
                 bool failed = false;
                 HttpRequest.RailDepartures(stop.Id, (group) =>
                 {
                     if (group.Departures != null)
                     {
-                        departures = group.Departures;
+                        new_departures = group.Departures;
                     }
                     if (group.Arrivals != null)
                     {
-                        arrivals = group.Arrivals;
+                        new_arrivals = group.Arrivals;
                     }
                 }, () =>
                 {
                     failed = true;
                     ShowLoadingError("Could not retrieve departure info");
                 });
-                if (departures.Count > 0)
+                if (new_departures.Count > 0)
                 {
                     RunOnUiThread(() =>
                     {
+                        departures = new_departures;
+                        arrivals = new_arrivals;
                         refresh_departures.Refreshing = false;
                         refresh_arrivals.Refreshing = false;
                         frameLoading.Visibility = ViewStates.Gone;
@@ -255,6 +257,8 @@ namespace ZenviLin
         {
             RunOnUiThread(() =>
             {
+                refresh_departures.Refreshing = false;
+                refresh_arrivals.Refreshing = false;
                 frameError.Visibility = ViewStates.Visible;
                 frameBoard.Visibility = ViewStates.Gone;
                 frameLoading.Visibility = ViewStates.Gone;
@@ -417,7 +421,7 @@ namespace ZenviLin
                     int mins = (item.ScheduledTime - DateTime.Now).Minutes;
                     if (item.ExpectedTime > item.ScheduledTime)
                     {
-                        mins = (item.ExpectedTime - DateTime.Now).Minutes;
+                        mins = (int)(item.ExpectedTime - DateTime.Now).TotalMinutes;
                     }
                     lblMins.Text = mins.ToString();
                     vwLatetime.Visibility = ViewStates.Visible;

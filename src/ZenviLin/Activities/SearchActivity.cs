@@ -116,8 +116,6 @@ namespace ZenviLin
             SupportActionBar.SetDisplayHomeAsUpEnabled (true);
             SupportActionBar.SetHomeButtonEnabled (true);
 
-            this.ChangeSearchViewTextColor(searchbar);
-
             container = FindViewById<LinearLayout>(Resource.Id.container);
             frameLoading = FindViewById<FrameLayout>(Resource.Id.frameLoading);
             frameLoading.Visibility = ViewStates.Gone;
@@ -160,6 +158,7 @@ namespace ZenviLin
             IMenuItem item = menu.FindItem(Resource.Id.action_search);
             var myView = MenuItemCompat.GetActionView(item);
             this.searchbar = myView.JavaCast<Android.Support.V7.Widget.SearchView>();
+            this.ChangeSearchViewTextColor(searchbar);
 
 
             searchbar.Iconified = false;
