@@ -27,6 +27,8 @@ namespace ZenviLin.Tests
             Assert.Equal("today - 23:55", Utils.FormatDate(DateTime.Today.AddDays(1).AddMinutes(-5)));
             Assert.Equal("tomorrow - 09:30", Utils.FormatDate(DateTime.Today.AddDays(1).AddHours(9.5)));
             Assert.Equal(later.ToString("ddd d MMM") + " - 09:30", Utils.FormatDate(later));
+            DateTime earlier = DateTime.Today.AddDays(-1).AddHours(9.5);
+            Assert.Equal(earlier.ToString("ddd d MMM") + " - 09:30", Utils.FormatDate(earlier));
         }
 
         [Fact]

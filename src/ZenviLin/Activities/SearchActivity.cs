@@ -170,6 +170,8 @@ namespace ZenviLin
 				}
 				else {
 					this.geocode_request_id = null;
+					frameLoading.Visibility = ViewStates.Gone;
+					frameResults.Visibility = ViewStates.Visible;
 					ShowDefaultItems();
 				}
             };

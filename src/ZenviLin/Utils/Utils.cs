@@ -35,10 +35,10 @@ namespace ZenviLin
 		public static string FormatDate (DateTime dt)
 		{
 			var formattedDate = dt.ToString ("ddd d MMM - HH:mm");
-			if (dt < DateTime.Today.AddDays (2)) {
+			if (dt >= DateTime.Today && dt < DateTime.Today.AddDays (2)) {
 				formattedDate = "tomorrow - " + dt.ToString ("HH:mm");
 			}
-			if (dt < DateTime.Today.AddDays (1)) {
+			if (dt >= DateTime.Today && dt < DateTime.Today.AddDays (1)) {
 				formattedDate = "today - " + dt.ToString ("HH:mm");
 
 			}
